@@ -1,0 +1,57 @@
+// Stand-in for the controller's extension SDK, which can't be had here: the attributes that mark
+// an extension's programmable events and operations and describe their parameters.
+using System;
+
+namespace Crestron.RAD.Common.Attributes.Programming
+{
+    public enum Unit { ms }
+
+    [AttributeUsage(AttributeTargets.Event)]
+    public class ProgrammableEventAttribute : Attribute
+    {
+        public ProgrammableEventAttribute(string name) { Name = name; }
+        public string Name { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ProgrammableOperationAttribute : Attribute
+    {
+        public ProgrammableOperationAttribute(string name) { Name = name; }
+        public string Name { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Parameter)]
+    public class DisplayAttribute : Attribute
+    {
+        public DisplayAttribute(string name) { Name = name; }
+        public string Name { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Parameter)]
+    public class MinAttribute : Attribute
+    {
+        public MinAttribute(int value) { Value = value; }
+        public int Value { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Parameter)]
+    public class MaxAttribute : Attribute
+    {
+        public MaxAttribute(int value) { Value = value; }
+        public int Value { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Parameter)]
+    public class DefaultAttribute : Attribute
+    {
+        public DefaultAttribute(int value) { Value = value; }
+        public int Value { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Parameter)]
+    public class UnitAttribute : Attribute
+    {
+        public UnitAttribute(Unit unit) { Unit = unit; }
+        public Unit Unit { get; }
+    }
+}
