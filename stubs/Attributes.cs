@@ -28,24 +28,25 @@ namespace Crestron.RAD.Common.Attributes.Programming
     }
 
     [AttributeUsage(AttributeTargets.Parameter)]
-    public class MinAttribute : Attribute
+    public abstract class NumberAttribute : Attribute
     {
-        public MinAttribute(int value) { Value = value; }
+        protected NumberAttribute(int value) { Value = value; }
         public int Value { get; }
     }
 
-    [AttributeUsage(AttributeTargets.Parameter)]
-    public class MaxAttribute : Attribute
+    public class MinAttribute : NumberAttribute
     {
-        public MaxAttribute(int value) { Value = value; }
-        public int Value { get; }
+        public MinAttribute(int value) : base(value) { }
     }
 
-    [AttributeUsage(AttributeTargets.Parameter)]
-    public class DefaultAttribute : Attribute
+    public class MaxAttribute : NumberAttribute
     {
-        public DefaultAttribute(int value) { Value = value; }
-        public int Value { get; }
+        public MaxAttribute(int value) : base(value) { }
+    }
+
+    public class DefaultAttribute : NumberAttribute
+    {
+        public DefaultAttribute(int value) : base(value) { }
     }
 
     [AttributeUsage(AttributeTargets.Parameter)]
