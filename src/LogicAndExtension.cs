@@ -138,16 +138,14 @@ namespace SOLNOTEC.Extensions
             if (!_license.isLicensed)
                 return new OperationResult(OperationResultCode.Error, "License Expired");
 
-            // Convert.ToInt16 requires the value to fit a 16-bit signed range; because _numSeconds
-            // is also the countdown counter, setting it during a countdown changes the remaining
-            // time.
+            // Sets the seconds that toggle and on open with; Connect restores the saved value.
             if (propertyKey == "autoOff")
             {
-                _numSeconds = Convert.ToInt16(value);
-                ((PropertyValue<int>)_properties["autoOff"]).Value = _numSeconds;
+                _autoClose = Convert.ToUInt16(value);
+                ((PropertyValue<int>)_properties["autoOff"]).Value = _autoClose;
                 Commit();
 
-                SaveSetting("autoOff", _numSeconds);
+                SaveSetting("autoOff", _autoClose);
             }
 
 
@@ -156,8 +154,8 @@ namespace SOLNOTEC.Extensions
         #endregion
 
         /// <summary>
-        /// Both are filled only by onUShorts from the user attributes; an _autoClose of zero opens
-        /// without a countdown.
+        /// Both are filled by onUShorts from the user attributes, and _autoClose also by the autoOff
+        /// property; an _autoClose of zero opens without a countdown.
         /// </summary>
         private ushort _movingTime { get; set; }
         private ushort _autoClose { get; set; }
@@ -167,6 +165,7 @@ namespace SOLNOTEC.Extensions
         /// GateOpen and GateClose return early, so a move cannot be reversed midway.
         /// </summary>
         bool _isMoving { get; set; }
+        bool _isOpening { get; set; }
         bool _isOpened { get; set; }
 
 
@@ -264,6 +263,7 @@ namespace SOLNOTEC.Extensions
             double duration = _isOpened ? 0.1 : (double)_movingTime;
 
             _isMoving = true;
+            _isOpening = true;
             _timerOpen = new SOLNOTECTimer(doOpenTimer, duration);
             onUpdate();
 
@@ -332,6 +332,7 @@ namespace SOLNOTEC.Extensions
             double duration = _isOpened ? (double)_movingTime : 0.1;
 
             _isMoving = true;
+            _isOpening = false;
             _timerClose = new SOLNOTECTimer(doCloseTimer, duration);
             onUpdate();
 
@@ -342,7 +343,7 @@ namespace SOLNOTEC.Extensions
 
         [ProgrammableOperation("Gate Open w/Auto Close")]
         public void GateOpenAutoClose(
-           [Display("Seconds"), MinAttribute(1), MaxAttribute(86400), DefaultAttribute(600), UnitAttribute(Unit.ms)]
+           [Display("Seconds"), MinAttribute(1), MaxAttribute(86400), DefaultAttribute(600), UnitAttribute(Unit.s)]
             int seconds
             )
         {
@@ -377,6 +378,9 @@ namespace SOLNOTEC.Extensions
                 _isInitialized = true;
 
                 _license.Link(_licenseKey);
+
+                _autoClose = getSetting<ushort>("autoOff", _autoClose);
+                ((PropertyValue<int>)_properties["autoOff"]).Value = _autoClose;
 
                 _isOpened = getSetting<bool>("isOpened", false);
                 // Calling the timer callbacks directly restores the stored position with no travel
@@ -426,12 +430,11 @@ namespace SOLNOTEC.Extensions
 
                     ((PropertyValue<string>)_properties["secIcon"]).Value = IconNull;
 
-                    // _isOpened still holds the state from before the move, so a moving gate that
-                    // was opened is shown as closing.
+                    // _isOpening tells which way the gate is moving.
                     if (_isMoving)
                     {
                         ((PropertyValue<string>)_properties["mainIcon"]).Value = "icSpinner";
-                        ((PropertyValue<string>)_properties["mainStatus"]).Value = _isOpened ? "^Closing" : "^Opening";
+                        ((PropertyValue<string>)_properties["mainStatus"]).Value = _isOpening ? "^Opening" : "^Closing";
                     }
                     else
                     {

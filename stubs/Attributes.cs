@@ -4,7 +4,7 @@ using System;
 
 namespace Crestron.RAD.Common.Attributes.Programming
 {
-    public enum Unit { ms }
+    public enum Unit { ms, s }
 
     [AttributeUsage(AttributeTargets.Event)]
     public class ProgrammableEventAttribute : Attribute

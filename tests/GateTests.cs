@@ -107,7 +107,17 @@ public class GateTests
         var gate = Make(true);
         Assert.Equal(OperationResultCode.Success, gate.SetDriverProperty("autoOff", 30).Code);
         Assert.Equal(30, gate.Tile["autoOff"]);
-        Assert.Equal(30, gate.Settings["autoOff"]);
+        Assert.Equal((ushort)30, gate.Settings["autoOff"]);
+
+        // The set value is what toggle opens with, and Connect restores the saved text.
+        gate.SetDriverProperty("autoOff", 1);
+        var closed = Count(h => gate.GateClosed += h);
+        gate.SendCommand("toggle");
+        Assert.True(closed.Wait(5000));
+        var restarted = new LogicAndExtension();
+        restarted.Settings["autoOff"] = "30";
+        restarted.Connect();
+        Assert.Equal(30, restarted.Tile["autoOff"]);
     }
 
     [Fact]
