@@ -18,8 +18,8 @@ namespace SOLNOTEC.Extensions
 {
     public class LogicAndExtension : SOLNOTECExtensionCloud
     {
-        private const string en = "UITileGate";
-        private const string ei = "uigate";
+        private const string cName = "UITileGate";
+        private const string cId = "uigate";
         private const bool et = false;
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace SOLNOTEC.Extensions
         /// Failures are logged by onException instead of thrown, so an exception during setup
         /// leaves the extension only partly configured.
         /// </summary>
-        public LogicAndExtension() : base(ei, en, et)
+        public LogicAndExtension() : base(cId, cName, et)
         {
             try
             {
