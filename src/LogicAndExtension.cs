@@ -260,7 +260,7 @@ namespace SOLNOTEC.Extensions
 
             // With a movingTime of 10, a closed gate shows the spinner for 10 seconds; an already
             // opened gate settles after 0.1 seconds, which re-arms the countdown almost at once.
-            double duration = _isOpened ? 0.1 : (double)_movingTime;
+            double duration = _isOpened ? 0.1 : _movingTime;
 
             _isMoving = true;
             _isOpening = true;
@@ -274,7 +274,7 @@ namespace SOLNOTEC.Extensions
 
         void doOpenTimer()
         {
-            onConsole($"doOpenTimer");
+            onConsole("doOpenTimer");
 
             _isMoving = false;
             _isOpened = true;
@@ -302,8 +302,7 @@ namespace SOLNOTEC.Extensions
             // count.
             _numSeconds--;
 
-            TimeSpan ten = TimeSpan.FromSeconds(_numSeconds);
-            ((PropertyValue<string>)_properties["mainStatus"]).Value = string.Format("Closing in {0:c}", ten);
+            ((PropertyValue<string>)_properties["mainStatus"]).Value = string.Format("Closing in {0:c}", TimeSpan.FromSeconds(_numSeconds));
             Commit();
 
             if (_numSeconds == 0)
@@ -329,7 +328,7 @@ namespace SOLNOTEC.Extensions
 
             // This mirrors GateOpen: the full travel time applies only when actually leaving the
             // opened state.
-            double duration = _isOpened ? (double)_movingTime : 0.1;
+            double duration = _isOpened ? _movingTime : 0.1;
 
             _isMoving = true;
             _isOpening = false;
@@ -354,7 +353,7 @@ namespace SOLNOTEC.Extensions
 
         void doCloseTimer()
         {
-            onConsole($"doCloseTimer");
+            onConsole("doCloseTimer");
 
             _isMoving = false;
             _isOpened = false;
